@@ -4,6 +4,7 @@ using System.Data;
 using System.Collections.Generic;
 using System.Text;
 using Utility;
+using MQDataService;
 using System.IO;
 using System.Configuration;
 using System.Threading;

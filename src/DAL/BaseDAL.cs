@@ -1,0 +1,7 @@
+namespace DAL
+{
+    public class BaseDAL
+    {
+        protected static readonly log4net.ILog Log = log4net.LogManager.GetLogger("SYSLOG");
+    }
+}
