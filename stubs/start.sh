@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
 # Starts the stand-ins this machine lacks (see README): PostgreSQL with a fresh store database
 # (src/DAL/Schema.sql + stubs/store.sql) behind the T-SQL proxy (stubs/tsql_proxy.py, port 15433),
-# and the head-office stand-in (stubs/HeadOffice, port 18080). Safe to run again: each run reloads
+# the head-office stand-in (stubs/HeadOffice, port 18080) and the POS program stand-in (stubs/Vellera,
+# built as run/pos/vellera). Safe to run again: each run reloads
 # the store database and the head office's data.
 set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
@@ -27,8 +28,10 @@ if ! up 15433; then
 fi
 
 if [ -f "$root/run/headoffice.pid" ]; then kill "$(cat "$root/run/headoffice.pid")" 2>/dev/null || true; sleep 0.5; fi
-dotnet build -v q -nologo "$root/stubs/HeadOffice" >"$root/run/headoffice-build.log" 2>&1 || { cat "$root/run/headoffice-build.log"; exit 1; }
-nohup dotnet "$root/stubs/HeadOffice/bin/Debug/net10.0/HeadOffice.dll" --urls http://127.0.0.1:18080 --data "$root/run" \
+for stub in HeadOffice Vellera; do
+    dotnet build -v q -nologo "$root/stubs/$stub" >"$root/run/stubs-build.log" 2>&1 || { cat "$root/run/stubs-build.log"; exit 1; }
+done
+nohup dotnet "$root/stubs/HeadOffice/bin/Debug/net10.0/HeadOffice.dll" --urls http://127.0.0.1:18080 --data "$root/run" --Logging:LogLevel:Default=Warning \
     >"$root/run/headoffice.log" 2>&1 &
 echo $! >"$root/run/headoffice.pid"
 wait_up 18080

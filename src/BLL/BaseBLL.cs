@@ -81,7 +81,7 @@ namespace BLL
                 {
                     Log.Info("     数据交换地址不存在");
                 }
-                if (!edi_url.Contains("http://") && !edi_url.Contains("https://"))
+                if (!string.IsNullOrEmpty(edi_url) && !edi_url.Contains("http://") && !edi_url.Contains("https://"))
                 {
                     edi_url = "http://" + edi_url;
                 }

@@ -68,9 +68,7 @@ namespace BLL
                 Log.Info("----------第" + InvokeCount + "次数据传输开始----------");
                 string time_now;
                 DateTime dt = DateTime.Now;
-                // "hh" is the 12-hour clock with no AM/PM marker, so 14:05:00 is written as
-                // 02:05:00.
-                time_now = dt.ToString("hh:mm:ss");
+                time_now = dt.ToString("HH:mm:ss");
                 switch (type)
                 {
                     case "all":
@@ -86,9 +84,7 @@ namespace BLL
                         {
                             _pos_ini.SetValue("datachange", "time_b", time_now);
                             CommandAll();
-                            // time_e reuses time_now from the start, so time_b and time_e are
-                            // always the same value and do not mark when the transfer ended.
-                            _pos_ini.SetValue("datachange", "time_e", time_now);
+                            _pos_ini.SetValue("datachange", "time_e", DateTime.Now.ToString("HH:mm:ss"));
                             _pos_ini.SetValue("datachange", "command", "");
                         }
                         break;
@@ -105,7 +101,7 @@ namespace BLL
                         {
                             _pos_ini.SetValue("datachange", "jbzl_state", "error");
                         }
-                        _pos_ini.SetValue("datachange", "time_e", time_now);
+                        _pos_ini.SetValue("datachange", "time_e", DateTime.Now.ToString("HH:mm:ss"));
                         _pos_ini.SetValue("datachange", "command", "");
                         break;
                     case "ywzl":
@@ -142,7 +138,7 @@ namespace BLL
                                     _pos_ini.SetValue("datachange", "ywzl_state", "error");
                                 }
                             }
-                            _pos_ini.SetValue("datachange", "time_e", time_now);
+                            _pos_ini.SetValue("datachange", "time_e", DateTime.Now.ToString("HH:mm:ss"));
                             _pos_ini.SetValue("datachange", "command", "");
                         }
                         break;
@@ -158,7 +154,7 @@ namespace BLL
                             }
                             else
                             {
-                                _pos_ini.SetValue("datachange", "time_e", time_now);
+                                _pos_ini.SetValue("datachange", "time_e", DateTime.Now.ToString("HH:mm:ss"));
                                 _pos_ini.SetValue("datachange", "command", "");
                                 _pos_ini.SetValue("datachange", "reset", "");
 
@@ -186,7 +182,7 @@ namespace BLL
                             }
                             else
                             {
-                                _pos_ini.SetValue("datachange", "time_e", time_now);
+                                _pos_ini.SetValue("datachange", "time_e", DateTime.Now.ToString("HH:mm:ss"));
                                 _pos_ini.SetValue("datachange", "command", "");
                                 _pos_ini.SetValue("datachange", "reset", "");
 
@@ -230,7 +226,7 @@ namespace BLL
                             }
                         }
                         _pos_ini.SetValue("datachange", "unload_command", "");
-                        _pos_ini.SetValue("datachange", "time_e", time_now);
+                        _pos_ini.SetValue("datachange", "time_e", DateTime.Now.ToString("HH:mm:ss"));
 
                         break;
                 }

@@ -8,9 +8,12 @@ namespace Utility
     /// </summary>
     public class SQLiteHelper
     {
+        /// <summary>
+        /// 路径中的反斜杠换成本系统的目录分隔符（SQLite 本地库不经过 Mono 的路径映射）
+        /// </summary>
         private static SqliteConnection Open(string dbPath)
         {
-            SqliteConnection conn = new SqliteConnection("Data Source=" + dbPath + ";Pooling=False");
+            SqliteConnection conn = new SqliteConnection("Data Source=" + dbPath.Replace('\\', System.IO.Path.DirectorySeparatorChar) + ";Pooling=False");
             conn.Open();
             return conn;
         }

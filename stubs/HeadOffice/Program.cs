@@ -22,7 +22,7 @@ string FilesUrl(HttpRequest request) => $"{request.Scheme}://{request.Host}/file
 // ---- data-exchange server, SOAP ----
 app.MapPost("/MQDataService.asmx", async (HttpRequest request) =>
 {
-    XElement call = XDocument.Load(request.Body).Root.Element(soap + "Body").Elements().First();
+    XElement call = (await XDocument.LoadAsync(request.Body, LoadOptions.None, default)).Root.Element(soap + "Body").Elements().First();
     XElement dataElement = call.Element(tempuri + "data");
     var data = new BinaryData();
     foreach (var property in typeof(BinaryData).GetProperties())
