@@ -156,6 +156,15 @@ public class Store(string folder)
         return text.ToString();
     }
 
+    /// <summary>A zip holding init.xml, the XML package of every asked table.</summary>
+    byte[] XmlZip(Dictionary<string, long> asked)
+    {
+        var zip = new MemoryStream();
+        using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+        using (var writer = new StreamWriter(archive.CreateEntry("init.xml").Open())) writer.Write(XmlPackage(asked));
+        return zip.ToArray();
+    }
+
     static byte[] Gzip(string text)
     {
         var output = new MemoryStream();
@@ -168,14 +177,7 @@ public class Store(string folder)
         if (!Known(data)) return Refused;
         var asked = Requested(data);
         string name = Guid.NewGuid().ToString("N") + ".zip";
-        var zip = new MemoryStream();
-        if (IsXml(data))
-        {
-            using var archive = new ZipArchive(zip, ZipArchiveMode.Create, true);
-            using var writer = new StreamWriter(archive.CreateEntry("init.xml").Open());
-            writer.Write(XmlPackage(asked));
-        }
-        File.WriteAllBytes(Path.Combine(Folder, "packages", name), IsXml(data) ? zip.ToArray() : SqlitePackage(asked));
+        File.WriteAllBytes(Path.Combine(Folder, "packages", name), IsXml(data) ? XmlZip(asked) : SqlitePackage(asked));
         return new ServiceResult("Done", "", filesUrl + "packages/" + name);
     }
 

@@ -68,8 +68,8 @@ namespace EDI.Tests
         }
 
         /// <summary>
-        /// Starts EDI.exe as the POS does, hands it a command through pos.ini, waits until the command is done,
-        /// (or until done), then closes the program with autoclose=1.
+        /// Starts EDI.exe as the POS does, hands it a command through pos.ini, waits until the program has cleared
+        /// it (or until done), then closes the program with autoclose=1.
         /// </summary>
         public static void Run(string command, string key = "command", Func<bool> done = null)
         {
