@@ -51,13 +51,17 @@ namespace BLL
                         }
                         if (Utility.HttpUtil.DownLoad(filepath, outpath))
                         {
-                            // The marker moves only when the last row downloads; an earlier row
-                            // that fails does not stop it, but a failed last row leaves the marker
-                            // unchanged so the whole batch is fetched again.
+                            // The marker moves only when the last row downloads; a failed row stops
+                            // the batch and leaves the marker unchanged so the whole batch is
+                            // fetched again.
                             if (i == (dtAdvert.Rows.Count - 1))
                             {
                                 localNlast = dtAdvert.Rows[i]["nlast"].ToString();
                             }
+                        }
+                        else
+                        {
+                            break;
                         }
                     }
                     if (!string.IsNullOrEmpty(localNlast))

@@ -45,9 +45,8 @@ namespace BLL
                     string memberserviceadress = odbcDAL.GetTerrace("memberserviceadress");
                     if (string.IsNullOrEmpty(memberserviceadress))
                     {
-                        // Only logs and carries on, so the later URL is built with an empty base
-                        // address.
                         Log.Error("     找不到会员系统地址，不能发送微信通知");
+                        return;
                     }
                     //获取本地appid,key
                     string appid = odbcDAL.GetLocal("appid");
@@ -73,7 +72,7 @@ namespace BLL
                             { "userName", userInfo.name},
                             { "id_bill", userInfo.id},
                             { "bonus", Math.Round(userInfo.jf_yd_mxtotal,2).ToString()},
-                            { "totalamount", Math.Round(userInfo.jf_yd_mxtotal,2).ToString()},
+                            { "totalamount", Math.Round(userInfo.je_ys,2).ToString()},
                         };
                         //支付方式3：储值卡
                         Ts_Ls_Sk czTsls_Sk = this.odbcDAL.GetVTdLsSk(userInfo.id).ToList().Where(t => t.flag_type == "3").FirstOrDefault();

@@ -147,8 +147,7 @@ namespace BLL
                         int lsdd_probe = odbcDAL.GetLsdd1cCount(head.id);
                         int lsdd_probe2 = odbcDAL.GetLsdd1Count(head.id);
                         // An order already in either local table is not inserted again; only its
-                        // state is pushed to the server again. The success line is logged even
-                        // when that push fails.
+                        // state is pushed to the server again.
                         if (lsdd_probe > 0 || lsdd_probe2 > 0)
                         {
                             Log.Info("网上订单业务：订单已经存在" + head.dh);
@@ -157,7 +156,10 @@ namespace BLL
                             {
                                 Log.Error("更新网上订单失败");
                             }
-                            Log.Info("更新网上订单成功");
+                            else
+                            {
+                                Log.Info("更新网上订单成功");
+                            }
                             continue;
                         }
                         decimal hdje = Math.Abs(head.je_ys);
@@ -214,7 +216,10 @@ namespace BLL
                                 {
                                     Log.Error("确认网上订单失败");
                                 }
-                                Log.Info("确认网上订单成功");
+                                else
+                                {
+                                    Log.Info("确认网上订单成功");
+                                }
                                 jdcount++;
                             }
                             else

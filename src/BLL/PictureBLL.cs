@@ -44,13 +44,16 @@ namespace BLL
                         {
                             string id_sp = dtSpPic.Rows[i]["id_sp"].ToString();
                             string pic_path = dtSpPic.Rows[i]["pic_path"].ToString();
-                            // Keeps the extension with its dot, for example ".jpg" from "a/b.jpg".
-                            // A path with no dot throws and stops the whole batch.
-                            string fileType = pic_path.Substring(pic_path.LastIndexOf("."), pic_path.Length - pic_path.LastIndexOf("."));
+                            // Keeps the extension of the last path segment with its dot, for example
+                            // ".jpg" from "a/b.jpg", and none when that segment has no dot.
+                            string fileType = Path.GetExtension(pic_path);
                             string outpath = outfolder + id_sp + fileType;
-                            Utility.HttpUtil.DownLoad(pic_path, outpath);
-                            // The marker moves on the last row whether or not its download worked,
-                            // so failed pictures are not tried again.
+                            // A failed download stops the batch and leaves the marker, so the batch
+                            // is fetched again next time.
+                            if (!Utility.HttpUtil.DownLoad(pic_path, outpath))
+                            {
+                                break;
+                            }
                             if (i == (dtSpPic.Rows.Count - 1))
                             {
                                 localNlast = dtSpPic.Rows[i]["nlast"].ToString();

@@ -128,7 +128,7 @@ namespace BLL
       CreateTempDirectory();
       string zipPath = AppDomain.CurrentDomain.BaseDirectory + "edi\\init.zip";
       string tempPath = AppDomain.CurrentDomain.BaseDirectory + "edi\\temp";
-      HttpUtil.DownLoad(result.Data.ToString(), zipPath);
+      if (!HttpUtil.DownLoad(result.Data.ToString(), zipPath)) { Log.Info("     初始化包下载失败"); return false; }
       ZipHelper.ExeAllDeComp(zipPath, tempPath);
       DirectoryInfo tempDir = new DirectoryInfo(tempPath);
       foreach (var fi in tempDir.GetFiles())
@@ -574,8 +574,7 @@ namespace BLL
       {
         Log.Error("     重发历史业务数据异常：" + ex.Message);
       }
-      // An exception is only logged here and the method still reports true.
-      return true;
+      return false;
     }
   }
 }

@@ -163,6 +163,10 @@ namespace BLL
         Log.Info("     初始化出错：" + ex.Message);
         return false;
       }
+      finally
+      {
+        Utility.LoadUtil.Hide();
+      }
     }
 
     /// <summary>
@@ -196,8 +200,9 @@ namespace BLL
           if (File.Exists(_dest_path)) { Log.Debug("     移除文件：" + _dest_path); try { File.Delete(_dest_path); } catch (Exception ex) { Log.Error(ex); } }
           //step1.数据包转换为文件到edi目录中
           Log.Debug("     开始数据包转换为文件" + _dest_path);
-          // A write failure is only logged. Unpacking then runs on whatever file is present.
-          try { StreamUtil.WriteByteToFile(result.Body, _dest_path); } catch (Exception ex) { Log.Error(ex); }
+          // A write failure stops here, so no stale or missing file is imported and the package
+          // stays on the server.
+          try { StreamUtil.WriteByteToFile(result.Body, _dest_path); } catch (Exception ex) { Log.Error(ex); return false; }
           //step2.解压文件到临时Temp目录
           Log.Debug("     将源文件：" + _dest_path + "解压到：" + _TempPath);
           ZipHelper.ExeAllDeComp(_dest_path, _TempPath);
@@ -208,7 +213,14 @@ namespace BLL
             DirectoryInfo dirInfo = new DirectoryInfo(_TempPath);
             foreach (FileInfo fileInfo in dirInfo.GetFiles("*"))
             {
-              DataTable table = commonTmpDAL.GetDataTable(model.table_name, fileInfo.FullName);
+              // A file that lacks the table throws; the error is logged and the file skipped, as
+              // in Init.
+              DataTable table = null;
+              try { table = commonTmpDAL.GetDataTable(model.table_name, fileInfo.FullName); }
+              catch (Exception ex)
+              {
+                Log.Error("     " + ex.Message);
+              }
               if (table != null && table.Rows.Count > 0)
                 odbcDAL.AddRange(model.im_from, table, true, true);
             }
@@ -402,8 +414,8 @@ namespace BLL
         {
           Log.Info("     Message：" + result.Message + " State：" + result.State);
           Log.Info("向服务器发送历史业务数据失败");
+          return false;
         }
-        // Returns true even when the service rejects the upload. Only exceptions give false.
         return true;
       }
       catch (Exception ex)
@@ -535,15 +547,13 @@ namespace BLL
             if (commonTmpDAL.AddTableList(sql_tmp, _dest_data_file) <= 0)
             {
               Log.Debug("     " + model.table_name + "插入nlast值失败");
-              // This exit and the two in the loop below return true, so the caller does not see
-              // them as failures.
-              return true;
+              return false;
             }
             //获取需要的数据
             DataTable dt_source = odbcDAL.GetTmpDataTable(model.table_name);
-            if (dt_source == null || dt_source.Rows.Count <= 0) { Log.Info("     中间表" + model.table_name + "插入数据条数为空"); return true; }
+            if (dt_source == null || dt_source.Rows.Count <= 0) { Log.Info("     中间表" + model.table_name + "插入数据条数为空"); return false; }
             int rows = commonTmpDAL.AddRange(model.table_name, dt_source, _dest_data_file);
-            if (rows <= 0) { Log.Debug("     " + model.table_name + "表数据插入SQLite数据库失败"); return true; }
+            if (rows <= 0) { Log.Debug("     " + model.table_name + "表数据插入SQLite数据库失败"); return false; }
           }
           #endregion
 
@@ -613,9 +623,9 @@ namespace BLL
           }
           else
           {
-            // After a rejected batch the loop goes on. The same headers can then be taken into the
-            // next batch, since they were not removed.
+            // A rejected batch stops the upload; its headers stay for the next run.
             Log.Info("     上传单据失败，请登录后台系统，检查POS管理终端是否被停用或超出服务购买点数！");
+            return false;
           }
 
 

@@ -135,7 +135,7 @@ namespace DAL
                         if (cols.ToString().Contains(dc.ColumnName))
                         {
                             object value = r[dc];
-                            if (dc.DataType == typeof(DateTime))
+                            if (dc.DataType == typeof(DateTime) && value != DBNull.Value)
                             {
                                 value = Convert.ToDateTime(value).ToString("yyyy-MM-dd HH:mm:ss");
                             }
@@ -144,7 +144,7 @@ namespace DAL
                               value = value.ToString().Replace("'", "''");
                             }
                             sbColumn.Append("," + dc.ColumnName);
-                            sbValue.Append(string.Format(",'{0}'", value));
+                            sbValue.Append(value == DBNull.Value ? ",null" : string.Format(",'{0}'", value));
                         }
                     }
                     sbIns.Append(string.Format("insert into {0}({1})values({2});", tableName, sbColumn.Remove(0, 1), sbValue.Remove(0, 1)));
@@ -162,6 +162,8 @@ namespace DAL
                         Log.Info(string.Format("     导入临时表：{0}，记录数：{1}", tableName, count));
                         if (result <= 0)
                         {
+                            tx.Rollback();
+                            conn.Close();
                             return -1;
                         }
                     }
@@ -173,7 +175,9 @@ namespace DAL
             catch (Exception e)
             {
                 tx.Rollback();
+                conn.Close();
                 Log.Error("     导入临时表：" + tableName + "失败，异常：" + e.Message);
+                return -1;
             }
             return resultCount;
         }
@@ -388,7 +392,7 @@ namespace DAL
             StringBuilder sbvalues = new StringBuilder();
             foreach (KeyValuePair<string, object> kvp in dictionary)
             {
-                if (string.IsNullOrEmpty(removefield) || !removefield.ToLower().Contains(kvp.Key.ToLower())) //removefield可以为空，removefield不为空，不包含removefield
+                if (string.IsNullOrEmpty(removefield) || !removefield.ToLower().Split(',').Contains(kvp.Key.ToLower())) //removefield可以为空，removefield不为空，不包含removefield
                 {
                     sbcolumns.Append("," + kvp.Key);
                     sbvalues.Append(",'" + Escape(kvp.Value) + "'");

@@ -60,7 +60,7 @@ namespace DAL
                 foreach (DataColumn dc in dt.Columns)
                 {
                     object value = r[dc];
-                    if (dc.DataType == typeof(DateTime))
+                    if (dc.DataType == typeof(DateTime) && value != DBNull.Value)
                     {
                         value = Convert.ToDateTime(value).ToString("yyyy-MM-dd HH:mm:ss");
                     }
@@ -68,7 +68,7 @@ namespace DAL
                     {
                         value = value.ToString().Replace("'", "''");
                     }
-                    sbValue.Append(string.Format(",'{0}'", value));
+                    sbValue.Append(value == DBNull.Value ? ",null" : string.Format(",'{0}'", value));
                 }
                 sbIns.Append(string.Format("insert into {0}({1})values({2});", tableName, cols, sbValue.Remove(0, 1)));
                 sbValue.Length = 0;

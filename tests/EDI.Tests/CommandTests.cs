@@ -37,11 +37,26 @@ namespace EDI.Tests
         {
             Stands.Reset(model);
             Stands.Run("jbzl");
-            Stands.HeadOfficeRun("update tb_shopsp set mc = '矿泉水550ml', dj = 2.5, nlast = 20 where id = 'SP01'; insert into tb_pay values ('P05', '微信', '5', 21);");
+            Stands.HeadOfficeRun("update tb_shopsp set mc = '矿泉水550ml', dj = 2.5, nlast = 20 where id = 'SP01'; insert into tb_pay values ('P05', '微信', '5', 21);"
+                + "update tb_hy set membercard = null, nlast = 22 where id = 'HY02';");
             Stands.Run("jbzl");
             Assert.Equal("矿泉水550ml", Stands.StoreValue("select mc from tb_shopsp where id = 'SP01'"));
             Assert.Equal(new[] { "P01", "P03", "P05" }, StoreIds("tb_pay"));
+            Assert.Equal("HY02", Stands.StoreValue("select id from tb_hy where membercard is null"));
             Assert.Equal("ok", Stands.PosIni.GetValue("datachange", "jbzl_state"));
+            Assert.Equal(0, Stands.HeadOffice("select * from queue").Rows.Count);
+        }
+
+        [Fact]
+        public void JbzlSkipsAReceiveTableThePackageLacks()
+        {
+            Stands.Reset();
+            Stands.Store("create table tb_kc (id varchar(40) not null, nlast bigint not null); create table tb_kc_tmp (like tb_kc);"
+                + "insert into ts_project_receive values ('tb_kc', 'tb_kc_tmp', 'tb_kc.id = tb_kc_tmp.id');");
+            Stands.Run("jbzl");
+            Stands.HeadOfficeRun("update tb_shopsp set mc = '矿泉水550ml', nlast = 20 where id = 'SP01';");
+            Stands.Run("jbzl");
+            Assert.Equal("矿泉水550ml", Stands.StoreValue("select mc from tb_shopsp where id = 'SP01'"));
             Assert.Equal(0, Stands.HeadOffice("select * from queue").Rows.Count);
         }
 
@@ -96,10 +111,11 @@ namespace EDI.Tests
         {
             Stands.Reset(model);
             Stands.Program.Init();
-            Stands.Store(Stands.Sales);
+            Stands.Store(Stands.Sales + "update td_ls_1 set dh = null where id = 'B2';");
             Stands.Run("ywzl");
             Assert.Equal("ok", Stands.PosIni.GetValue("datachange", "ywzl_state"));
             Assert.Equal(new[] { "B1", "B2" }, Ids(Stands.HeadOffice("select id from td_ls_1")));
+            Assert.Equal(new[] { "B2" }, Ids(Stands.HeadOffice("select id from td_ls_1 where dh is null")));
             Assert.Equal(new[] { "B1-P", "B2-P" }, Ids(Stands.HeadOffice("select id from td_ls_sk")));
             Assert.Equal(new[] { "B1-1", "B2-1" }, Ids(Stands.HeadOffice("select id from td_ls_2")));
             Assert.Equal(new[] { "B1", "B2" }, StoreIds("td_ls_1c"));
@@ -118,6 +134,28 @@ namespace EDI.Tests
             Assert.Equal("error", Stands.PosIni.GetValue("datachange", "ywzl_state"));
             Assert.Equal(new[] { "B1", "B2", "B3" }, StoreIds("td_ls_1"));
             Assert.Empty(StoreIds("td_ls_1c"));
+        }
+
+        [Fact]
+        public void UploadsTheServerRefusesOrNeverGetsAreErrors()
+        {
+            Stands.Reset();
+            Stands.Program.Init();
+            Stands.Store(Stands.Sales + "update ts_local set value = 'ZD99' where bm = 'id_lszd';");
+            Stands.Run("ywzl");
+            Assert.Equal("error", Stands.PosIni.GetValue("datachange", "ywzl_state"));
+            Assert.Equal(new[] { "B1", "B2", "B3" }, StoreIds("td_ls_1"));
+
+            Stands.Store("insert into td_ls_1c select * from td_ls_1; insert into td_ls_2c select * from td_ls_2; insert into td_ls_skc select * from td_ls_sk;");
+            Stands.PosIni.SetValue("datachange", "unload_rq_b", DateTime.Now.AddHours(-2).ToString("yyyy-MM-dd HH:mm:ss"));
+            Stands.PosIni.SetValue("datachange", "unload_rq_e", DateTime.Now.AddMinutes(-30).ToString("yyyy-MM-dd HH:mm:ss"));
+            Stands.Run("unload", "unload_command");
+            Assert.Equal("error", Stands.PosIni.GetValue("datachange", "unload_state"));
+
+            Stands.EdiIni.SetValue("ediset", "model", "xml");
+            Stands.Store("update ts_local set value = 'ZD01' where bm = 'id_lszd'; update ts_parm_terrace set parmvalue = '127.0.0.1:1' where parmcode = 'ediserviceadress';");
+            Stands.Run("unload", "unload_command");
+            Assert.Equal("error", Stands.PosIni.GetValue("datachange", "unload_state"));
         }
 
         [Theory]

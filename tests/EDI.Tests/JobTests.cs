@@ -21,6 +21,11 @@ namespace EDI.Tests
         [Fact]
         public void AdsDownloadTheNewShownOnesAndMoveTheMarker()
         {
+            Stands.Store("update tb_advert set filepath = replace(filepath, 'ad1', 'gone') where id = 'AD01'");
+            Stands.Program.DownloadAdvert();
+            Assert.Equal("", Stands.StoreValue("select value from ts_local where bm = 'tb_advert_nlast'"));
+
+            Stands.Store("update tb_advert set filepath = replace(filepath, 'gone', 'ad1') where id = 'AD01'");
             Stands.Program.DownloadAdvert();
             Assert.Equal(new[] { "ad1.png", "ad2.png" }, Files("advertpic"));
             Assert.Equal("9", Stands.StoreValue("select value from ts_local where bm = 'tb_advert_nlast'"));
@@ -41,6 +46,13 @@ namespace EDI.Tests
             Stands.Program.DownloadPicture();
             Assert.Equal(new[] { "S01.jpg", "S02.png" }, Files("sppic"));
             Assert.Equal("12", Stands.StoreValue("select value from ts_local where bm = 'tb_sppic_nlast'"));
+
+            string extensionless = "insert into tb_sp_pic values ('PIC03', 'S03', 'http://127.0.0.1:18080/files/sppic/s03', 0, 13)";
+            Stands.HeadOfficeRun(extensionless);
+            Stands.Store(extensionless);
+            Stands.Program.DownloadPicture();
+            Assert.Equal(new[] { "S01.jpg", "S02.png", "S03" }, Files("sppic"));
+            Assert.Equal("13", Stands.StoreValue("select value from ts_local where bm = 'tb_sppic_nlast'"));
         }
 
         [Fact]
@@ -82,7 +94,7 @@ namespace EDI.Tests
         [Fact]
         public void MemberNoticesAreSentSignedOnceAndOnlyWhenSwitchedOn()
         {
-            Stands.Store(Stands.Sales + "update ts_parm set parmvalue = '0' where parmcode = 'iskt_wxxxtz';");
+            Stands.Store(Stands.Sales + "update td_ls_1 set jf_yd_mxtotal = 3 where id = 'B1'; update ts_parm set parmvalue = '0' where parmcode = 'iskt_wxxxtz';");
             Stands.Program.SendMemberMessages();
             Assert.Equal(0, Stands.HeadOffice("select * from member_msg").Rows.Count);
 
@@ -95,6 +107,8 @@ namespace EDI.Tests
             string notice = sent.Rows[0]["json_param"].ToString();
             Assert.Contains("\"id_bill\":\"B1\"", notice);
             Assert.Contains("\"msg_type\":\"3\"", notice);
+            Assert.Contains("\"bonus\":\"3.00\"", notice);
+            Assert.Contains("\"totalamount\":\"10.00\"", notice);
             Assert.Contains("\"cardCode\":\"VIP0001\"", notice);
             Assert.Equal("B1", Stands.StoreValue("select id from td_sendwxmessage"));
         }

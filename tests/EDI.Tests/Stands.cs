@@ -86,8 +86,14 @@ namespace EDI.Tests
                     System.Threading.Thread.Sleep(200);
                 }
                 bool finished = done();
-                PosIni.SetValue("EDI", "autoclose", "1");
-                bool ended = edi.WaitForExit(30000);
+                // Written again until the program ends: a background job writing pos.ini at the same moment can
+                // write back the file it read before autoclose was set.
+                bool ended = false;
+                for (int i = 0; i < 10 && !ended; i++)
+                {
+                    PosIni.SetValue("EDI", "autoclose", "1");
+                    ended = edi.WaitForExit(3000 + 500 * i);
+                }
                 if (!ended)
                 {
                     edi.Kill();
