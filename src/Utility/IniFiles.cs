@@ -55,7 +55,10 @@ namespace Utility
                 {
                     lines.Insert(-index - 2, key + "=" + value);
                 }
-                File.WriteAllLines(FileName, lines, new UTF8Encoding(false));
+                // 先写临时文件再替换，别的进程读到的总是完整的文件
+                string temp = FileName + "." + Guid.NewGuid().ToString("N");
+                File.WriteAllLines(temp, lines, new UTF8Encoding(false));
+                File.Replace(temp, FileName, null);
             }
         }
 
