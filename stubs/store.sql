@@ -1,5 +1,5 @@
 -- Stand-in data: one store's settings in the store database (loaded after src/DAL/Schema.sql).
--- ticket and appkey are stored as PublicModth.Test_withkey turns them back (clear: ticket-0001-shop01, appkey-wx-0001).
+-- ticket and appkey are stored as PublicMethod.Test_withkey turns them back (clear: ticket-0001-shop01, appkey-wx-0001).
 -- Every service address points at the head-office stand-in on this machine (stubs/HeadOffice, port 18080).
 insert into ts_local (bm, value) values
 ('id_masteruser', 'MU01'), ('id_shop', 'SHOP01'), ('id_cyuser', 'CY01'), ('id_lszd', 'ZD01'),

@@ -55,7 +55,7 @@ namespace BLL
                 string xx = this.odbcDAL.GetLocal("ticket");
                 try
                 {
-                    xx = Utility.PublicModth.Test_withkey(xx, _ticket_key);
+                    xx = Utility.PublicMethod.Test_withkey(xx, _ticket_key);
                 }
                 catch
                 {

@@ -23,7 +23,7 @@ namespace BLL
         private OrderBLL OrderBLL = new OrderBLL();
         private NotifyBLL NotifyBLL = new NotifyBLL();
         private MessageBLL MessageBLL = new MessageBLL();
-        private WebSweviceBLL WebSweviceBLL = new WebSweviceBLL();
+        private WebServiceBLL WebServiceBLL = new WebServiceBLL();
         private WebAPIBLL WebAPIBLL = new WebAPIBLL();
 
         /// <summary>
@@ -118,7 +118,7 @@ namespace BLL
                             // web-service path; "xml" uses the Web API path.
                             if (_edi_ini.GetValue("ediset", "model") != "xml")
                             {
-                                if (this.WebSweviceBLL.Send())
+                                if (this.WebServiceBLL.Send())
                                 {
                                     _pos_ini.SetValue("datachange", "ywzl_state", "ok");
                                 }
@@ -147,7 +147,7 @@ namespace BLL
                         _pos_ini.SetValue("datachange", "command", "first_run");
                         if (_edi_ini.GetValue("ediset", "model") != "xml")
                         {
-                            if (!this.WebSweviceBLL.Init())
+                            if (!this.WebServiceBLL.Init())
                             {
                                 Log.Info("初始化数据失败");
                                 _pos_ini.SetValue("datachange", "command", "");
@@ -205,7 +205,7 @@ namespace BLL
                         _pos_ini.SetValue("datachange", "unload_command", "unload_run");
                         if (_edi_ini.GetValue("ediset", "model") != "xml")
                         {
-                            if (this.WebSweviceBLL.Resend())
+                            if (this.WebServiceBLL.Resend())
                             {
                                 _pos_ini.SetValue("datachange", "unload_state", "ok");
                             }
@@ -248,15 +248,15 @@ namespace BLL
             int.TryParse(_edi_ini.GetValue("ediset", "interval"), out interval);
             if (_edi_ini.GetValue("ediset", "model") != "xml")
             {
-                if (!this.WebSweviceBLL.Init())
+                if (!this.WebServiceBLL.Init())
                 {
                     Log.Info("初始化数据失败");
                     _pos_ini.SetValue("datachange", "command", "");
                     return false;
                 }
-                this.WebSweviceBLL.Receive();
-                this.WebSweviceBLL.Request();
-                this.WebSweviceBLL.Send();
+                this.WebServiceBLL.Receive();
+                this.WebServiceBLL.Request();
+                this.WebServiceBLL.Send();
                 // The check ignores case, so "False" also skips the second Receive; an empty value
                 // does not skip it.
                 if (!string.IsNullOrEmpty(urgent) && urgent.ToLower() == "false")
@@ -271,7 +271,7 @@ namespace BLL
                 if (interval > 10)
                     interval = 10;
                 Thread.Sleep((interval) * 1000);
-                this.WebSweviceBLL.Receive();
+                this.WebServiceBLL.Receive();
 
                 return true;
             }

@@ -58,7 +58,7 @@ namespace BLL
                     }
                     // The key is changed with the ticket key before it is used to sign the
                     // request.
-                    appkey = PublicModth.Test_withkey(appkey, _ticket_key);
+                    appkey = PublicMethod.Test_withkey(appkey, _ticket_key);
 
                     string shopName = odbcDAL.GetCurrentShopName(_id_shop);
                     List<Hashtable> paramList = new List<Hashtable>();

@@ -14,7 +14,7 @@ namespace BLL
   /// Every method copies the template database into the temp directory, fills it, zips the
   /// directory and exchanges it through the shared _BinaryData object.
   /// </summary>
-  public class WebSweviceBLL : BaseBLL
+  public class WebServiceBLL : BaseBLL
   {
     /// <summary>
     /// Asks the service for the full initial data set, then downloads, unpacks and imports it.

@@ -3,7 +3,7 @@ using System.Text;
 
 namespace Utility
 {
-    public static class PublicModth
+    public static class PublicMethod
     {
         /// <summary>
         /// 用密钥还原数据库中保存的加密文本（Base64 后按密钥异或）；不是加密文本时抛出异常
