@@ -86,7 +86,7 @@ namespace BLL
                             param.Add("amount", Math.Round(userInfo.je_ys, 2).ToString());
                             param.Add("msg_type", "1");
                         }
-                        DataTable dtHy = odbcDAL.GeTbHy(userInfo.id_hy);
+                        DataTable dtHy = odbcDAL.GetTbHy(userInfo.id_hy);
                         //会员卡号有则取会员卡号，没有就取电话号码
                         string cardCode = string.Empty;
                         // Uses the card number when it is set, otherwise the phone number, and an

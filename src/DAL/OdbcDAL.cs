@@ -11,7 +11,7 @@ namespace DAL
 {
     public class OdbcDAL : BaseDAL
     {
-        OdbcHelper baseDAL = new OdbcHelper();
+        OdbcHelper odbcHelper = new OdbcHelper();
 
         /// <summary>
         /// 基本信息表
@@ -20,7 +20,7 @@ namespace DAL
         public string GetLocal(string bm)
         {
             string sql = "select value from ts_local where bm='" + Escape(bm) + "'";
-             return Convert.ToString(baseDAL.ExecuteScalar(sql));
+             return Convert.ToString(odbcHelper.ExecuteScalar(sql));
         }
 
         /// <summary>
@@ -28,8 +28,8 @@ namespace DAL
         /// </summary>
         public void Delete() {
             try{
-                if (Convert.ToInt32(baseDAL.ExecuteScalar("select count(1) from ts_parm_terrace where parmcode='edisoftversion'")) > 1) {
-                    baseDAL.ExecuteNonQuery("delete from ts_parm_terrace where parmcode='edisoftversion'");}
+                if (Convert.ToInt32(odbcHelper.ExecuteScalar("select count(1) from ts_parm_terrace where parmcode='edisoftversion'")) > 1) {
+                    odbcHelper.ExecuteNonQuery("delete from ts_parm_terrace where parmcode='edisoftversion'");}
             }catch{ }
         }
 
@@ -39,7 +39,7 @@ namespace DAL
         public string GetTerrace(string parmcode)
         {
             string sql = "select  parmvalue from ts_parm_terrace where parmcode='" + Escape(parmcode) + "'";
-            return  Convert.ToString(baseDAL.ExecuteScalar(sql));
+            return  Convert.ToString(odbcHelper.ExecuteScalar(sql));
         }
 
 
@@ -49,10 +49,10 @@ namespace DAL
         public int UpdateLocal(string bm, string value)
         {
             //判断表中是否存在值，不存在insert，存在update
-            int n = baseDAL.ExecuteNonQuery("update ts_local set value= '" + Escape(value) + "' where bm='" + Escape(bm) + "'");
+            int n = odbcHelper.ExecuteNonQuery("update ts_local set value= '" + Escape(value) + "' where bm='" + Escape(bm) + "'");
             if (n <= 0)
             {
-                n = baseDAL.ExecuteNonQuery("insert into ts_local (bm,value) values( '" + Escape(bm) + "','" + Escape(value) + "')");
+                n = odbcHelper.ExecuteNonQuery("insert into ts_local (bm,value) values( '" + Escape(bm) + "','" + Escape(value) + "')");
             }
             return n;
         }
@@ -66,7 +66,7 @@ namespace DAL
         public int GetPayCount()
         {
             string sql = "select count(*) from tb_pay";
-            return  Convert.ToInt32(baseDAL.ExecuteScalar(sql));
+            return  Convert.ToInt32(odbcHelper.ExecuteScalar(sql));
         }
 
         /// <summary>
@@ -75,7 +75,7 @@ namespace DAL
         public int GetShopspCount()
         {
             string sql = "select count(*) from tb_shopsp";
-            return  Convert.ToInt32(baseDAL.ExecuteScalar(sql));
+            return  Convert.ToInt32(odbcHelper.ExecuteScalar(sql));
         }
 
         /// <summary>
@@ -88,19 +88,18 @@ namespace DAL
         {
             if (isDelete)
             {
-                baseDAL.ExecuteNonQuery("truncate table " + tableName + ";");
+                odbcHelper.ExecuteNonQuery("truncate table " + tableName + ";");
             }
 
             StringBuilder cols = new StringBuilder();
 
             //获取表结构
-            DataTable dtStruct = baseDAL.ExecuteDataTable("select * from " + tableName);
+            DataTable dtStruct = odbcHelper.ExecuteDataTable("select * from " + tableName);
             foreach (DataColumn column in dtStruct.Columns)
             {
                 cols.Append("," + column.ColumnName);
             }
-            DataTable dtInsert = new DataTable();
-            dtInsert = dtStruct.Clone();
+            DataTable dtInsert = dtStruct.Clone();
 
             //读取穿过来的数据，并且复制到对应的中
             DataRow[] rows = dt.Select();
@@ -123,7 +122,6 @@ namespace DAL
             }
 
             OdbcTransaction tx = conn.BeginTransaction();
-            OdbcCommand cmd = new OdbcCommand(sbIns.ToString(), conn, tx);
 
             try
             {
@@ -191,12 +189,12 @@ namespace DAL
         /// </summary>
         public string GetNlast(string tableName)
         {
-            string sql = Convert.ToString(baseDAL.ExecuteScalar("select max(nlast) from " + tableName));
-            if (string.IsNullOrEmpty(sql))
+            string nlast = Convert.ToString(odbcHelper.ExecuteScalar("select max(nlast) from " + tableName));
+            if (string.IsNullOrEmpty(nlast))
             {
-                sql = "0";
+                nlast = "0";
             }
-            return sql;
+            return nlast;
         }
 
         /// <summary>
@@ -206,7 +204,7 @@ namespace DAL
         public List<Model.Ts_Project_Receive> GetProjectReceive()
         {
             string sql = "select * from ts_project_receive";
-            return baseDAL.ExecuteList<Model.Ts_Project_Receive>(sql).ToList();
+            return odbcHelper.ExecuteList<Model.Ts_Project_Receive>(sql).ToList();
         }
 
         /// <summary>
@@ -224,7 +222,7 @@ namespace DAL
             sbSql.Append("insert into " + table_name + " select * from " + im_from + ";");//插入不exist的数据
             sbSql.Append("delete from " + im_from + ";"); //清空临时表
 
-            n = baseDAL.ExecuteNonQuery(sbSql.ToString());
+            n = odbcHelper.ExecuteNonQuery(sbSql.ToString());
             if (n > 0)
             {
                 Log.Info(string.Format("     导入正式表：{0}，记录数：{1}", table_name, n));
@@ -243,7 +241,7 @@ namespace DAL
         public List<Model.Ts_Project_Send> GetProjectSend()
         {
             string sql = "select * from ts_project_send";
-            return baseDAL.ExecuteList<Model.Ts_Project_Send>(sql).ToList();
+            return odbcHelper.ExecuteList<Model.Ts_Project_Send>(sql).ToList();
         }
         #endregion
 
@@ -255,7 +253,7 @@ namespace DAL
         public List<Model.Tb_Shopsp> GetShopsps(string id_sp)
         {
             string strSql = "select top 1 * from tb_shopsp where id='" + Escape(id_sp) + "'";
-            return baseDAL.ExecuteList<Model.Tb_Shopsp>(strSql).ToList();
+            return odbcHelper.ExecuteList<Model.Tb_Shopsp>(strSql).ToList();
         }
         #endregion
 
@@ -267,7 +265,7 @@ namespace DAL
         public DataTable GetSpPic(string nlast)
         {
             string strSql = string.Format(@"select * from tb_sp_pic where flag_delete=0 and nlast>{0} order by nlast asc",FormatNumber(nlast));
-            return baseDAL.ExecuteDataTable(strSql);
+            return odbcHelper.ExecuteDataTable(strSql);
         }
         #endregion
 
@@ -279,7 +277,7 @@ namespace DAL
         public DataTable GetAdvert(string nlast)
         {
             string strSql = string.Format(@"select filename, filepath, nlast from tb_advert where nlast > {0} and flag_delete = 0 and flag_state = 1 order by nlast asc ", FormatNumber(nlast));
-            return baseDAL.ExecuteDataTable(strSql);
+            return odbcHelper.ExecuteDataTable(strSql);
         }
         #endregion
 
@@ -291,7 +289,7 @@ namespace DAL
         public string GetCurrentShopName(string id_shop)
         {
             string sql = string.Format("select mc from tb_shop where id='{0}'",Escape(id_shop));
-            return Convert.ToString(baseDAL.ExecuteScalar(sql));
+            return Convert.ToString(odbcHelper.ExecuteScalar(sql));
         }
 
         #endregion
@@ -300,7 +298,7 @@ namespace DAL
 
         public List<Model.Ts_Parm> GetParm() {
             string strSql = "select parmcode,parmvalue from ts_parm";
-            return baseDAL.ExecuteList<Model.Ts_Parm>(strSql).ToList();
+            return odbcHelper.ExecuteList<Model.Ts_Parm>(strSql).ToList();
         }
 
         #endregion
@@ -317,7 +315,7 @@ namespace DAL
         public List<Model.SendWxTemplate> GetHyXf(string rq_b, string rq_e)
         {
             string sql = "select a.id, a.id_hy, a.je_ys, a.jf_yd_mxtotal, tb_hy.name from (select * from td_ls_1 union select * from td_ls_1c) a, tb_hy where ( a.id_hy = tb_hy.id ) and a.id_hy <> '' and a.rq  >= '" + Escape(rq_b) + "' and a.rq <= '" + Escape(rq_e) + "'and not exists (select 1 from td_sendwxmessage b where a.id = b.id)";
-            return baseDAL.ExecuteList<Model.SendWxTemplate>(sql).ToList();
+            return odbcHelper.ExecuteList<Model.SendWxTemplate>(sql).ToList();
         }
 
         /// <summary>
@@ -327,22 +325,22 @@ namespace DAL
         public IList<Model.Ts_Ls_Sk> GetVTdLsSk(string id_bill)
         {
             string sql = "select isnull(sum(a.je),0) je_czk,b.flag_type flag_type from v_td_ls_sk a, tb_pay b where a.id_pay = b.id  and a.id_bill ='"+ Escape(id_bill) + "' group by b.flag_type";
-            return baseDAL.ExecuteList<Model.Ts_Ls_Sk>(sql).ToList();
+            return odbcHelper.ExecuteList<Model.Ts_Ls_Sk>(sql).ToList();
         }
 
         /// <summary>
         /// 根据会员ID查询会员卡号和电话号码
         /// </summary>
-        public DataTable GeTbHy(string id_hy)
+        public DataTable GetTbHy(string id_hy)
         {
             string sql = string.Format("select membercard, phone from tb_hy where id ='{0}'", Escape(id_hy));
-            return baseDAL.ExecuteDataTable(sql);
+            return odbcHelper.ExecuteDataTable(sql);
         }
 
         public int AddSendWxMessage(string id)
         {
             string sql = string.Format("insert into td_sendwxmessage values('{0}')", Escape(id));
-            return baseDAL.ExecuteNonQuery(sql);
+            return odbcHelper.ExecuteNonQuery(sql);
         }
 
 
@@ -352,7 +350,7 @@ namespace DAL
         public int GetLsdd1cCount(string id)
         {
             string sql = "select count(1) from td_ls_dd_1c where id = '" + Escape(id) + "'";
-            return Convert.ToInt32(baseDAL.ExecuteScalar(sql));
+            return Convert.ToInt32(odbcHelper.ExecuteScalar(sql));
         }
 
         /// <summary>
@@ -361,13 +359,13 @@ namespace DAL
         public int GetLsdd1Count(string id)
         {
             string sql = "select count(1) from td_ls_dd_1 where id = '" + Escape(id) + "'";
-            return Convert.ToInt32(baseDAL.ExecuteScalar(sql));
+            return Convert.ToInt32(odbcHelper.ExecuteScalar(sql));
         }
 
         public int DeleteLsdd(string id)
         {
             string sql = string.Format("delete from td_ls_dd_1 where id='{0}';delete from td_ls_dd_1c where id='{0}';",Escape(id));
-            return baseDAL.ExecuteNonQuery(sql);
+            return odbcHelper.ExecuteNonQuery(sql);
         }
         #endregion
 
@@ -376,7 +374,7 @@ namespace DAL
         public DataTable GetTableFields()
         {
             string sql = string.Format("select top 1 * from td_ls_dd_1");
-            return baseDAL.ExecuteDataTable(sql);
+            return odbcHelper.ExecuteDataTable(sql);
         }
 
         /// <summary>
@@ -401,7 +399,7 @@ namespace DAL
             string sql = "insert into " + tablename + "(" + sbcolumns.Remove(0, 1) + ") values (" + sbvalues.Remove(0, 1) + ");";
             Log.Debug(sql);
 
-            int n = baseDAL.ExecuteNonQuery(sql);
+            int n = odbcHelper.ExecuteNonQuery(sql);
             if (n <= 0)
             {
                 return -1;
@@ -437,9 +435,9 @@ namespace DAL
 
                 if (i % 500 == 0 || i == list.Count)//每500次循环插入一下
                 {
-                    string msg = string.Format("{0}", sbSql);
+                    string msg = sbSql.ToString();
                     Log.Debug(msg);
-                    n = baseDAL.ExecuteNonQuery(msg);
+                    n = odbcHelper.ExecuteNonQuery(msg);
                     if (n <= 0)
                     {
                         return -1;
@@ -460,7 +458,7 @@ namespace DAL
                     where td_ls_skc.id_bill=td_ls_1c.id 
                     and td_ls_1c.rq>='{0}' 
                     and td_ls_1c.rq<='{1}'", Escape(rq_b), Escape(rq_e));
-            return baseDAL.ExecuteDataTable(sql, "td_ls_sk");
+            return odbcHelper.ExecuteDataTable(sql, "td_ls_sk");
         }
         public DataTable GetLs1Table(string rq_b, string rq_e)
         {
@@ -469,7 +467,7 @@ namespace DAL
                     select * from td_ls_1c 
                     where td_ls_1c.rq>='{0}' 
                     and td_ls_1c.rq<='{1}'", Escape(rq_b), Escape(rq_e));
-            return baseDAL.ExecuteDataTable(sql, "td_ls_1");
+            return odbcHelper.ExecuteDataTable(sql, "td_ls_1");
         }
         public DataTable GetLs2Table(string rq_b, string rq_e)
         {
@@ -480,21 +478,21 @@ namespace DAL
                     where td_ls_2c.id_bill=td_ls_1c.id 
                     and td_ls_1c.rq>='{0}' 
                     and td_ls_1c.rq<='{1}'", Escape(rq_b), Escape(rq_e));
-            return baseDAL.ExecuteDataTable(sql, "td_ls_2");
+            return odbcHelper.ExecuteDataTable(sql, "td_ls_2");
         }
 
         public int GetLs1Count(string datetime)
         {
             string sql = string.Format("select count(1) from td_ls_1 where rq <= '{0}'", Escape(datetime));
             Log.Debug("     " + sql);
-            return Convert.ToInt32(baseDAL.ExecuteScalar(sql));
+            return Convert.ToInt32(odbcHelper.ExecuteScalar(sql));
         }
 
         public int DeleteDataTmp()
         {
             string sql = "delete from td_ls_sk_tmp;delete from td_ls_2_tmp;delete from td_ls_1_tmp;";
             Log.Debug(string.Format("     清空临时表数据 {0}", sql));
-            return baseDAL.ExecuteNonQuery(sql);
+            return odbcHelper.ExecuteNonQuery(sql);
         }
 
         /// <summary>
@@ -507,39 +505,39 @@ namespace DAL
         {
             string sql = string.Format(" insert into td_ls_1_tmp select top({0}) * from td_ls_1 where td_ls_1.rq <= '{1}';", pagesize, Escape(datetime));
             Log.Debug(string.Format("     插入数据到临时表 {0}", sql));
-            return baseDAL.ExecuteNonQuery(sql);
+            return odbcHelper.ExecuteNonQuery(sql);
         }
         public int AddSkTmp()
         {
             string sql = "insert into td_ls_sk_tmp select td_ls_sk.* from td_ls_sk,td_ls_1_tmp where td_ls_sk.id_bill=td_ls_1_tmp.id;";
             Log.Debug(string.Format("     插入数据到临时表 {0}", sql));
-            return baseDAL.ExecuteNonQuery(sql);
+            return odbcHelper.ExecuteNonQuery(sql);
         }
         public int AddLs2Tmp()
         {
             string sql = "insert into td_ls_2_tmp select td_ls_2.* from td_ls_2,td_ls_1_tmp where td_ls_2.id_bill=td_ls_1_tmp.id;";
             Log.Debug(string.Format("     插入数据到临时表 {0}", sql));
-            return baseDAL.ExecuteNonQuery(sql);
+            return odbcHelper.ExecuteNonQuery(sql);
         }
         public DataTable GetLs1TmpTotal()
         {
             string sql = "select sum(je_mxtotal), sum(je_ys) from td_ls_1_tmp;";
-            return baseDAL.ExecuteDataTable(sql);
+            return odbcHelper.ExecuteDataTable(sql);
         }
         public DataTable GetLs2TmpTotal()
         {
             string sql = "select sum(je) from td_ls_2_tmp;";
-            return baseDAL.ExecuteDataTable(sql);
+            return odbcHelper.ExecuteDataTable(sql);
         }
         public DataTable GetSkTmpTotal()
         {
             string sql = "select sum(je) from td_ls_sk_tmp;";
-            return baseDAL.ExecuteDataTable(sql);
+            return odbcHelper.ExecuteDataTable(sql);
         }
         public DataTable GetTmpDataTable(string table_name)
         {
             string sql = string.Format("select * from {0}_tmp", table_name);
-            return baseDAL.ExecuteDataTable(sql);
+            return odbcHelper.ExecuteDataTable(sql);
         }
 
         public int DeleteAddTmpTable()
@@ -554,25 +552,25 @@ namespace DAL
             string sql6 = "insert into td_ls_1c select * from  td_ls_1_tmp;";
 
             Log.Debug("     开始删除相同记录并插入业务记录：" + sql1 + sql2 + sql3 + sql4 + sql5 + sql6);
-            return baseDAL.ExecuteNonQuery(sql1 + sql2 + sql3 + sql4 + sql5 + sql6);
+            return odbcHelper.ExecuteNonQuery(sql1 + sql2 + sql3 + sql4 + sql5 + sql6);
         }
         public int DeleteLs1ExistsTmp()
         {
-            string sql7 = "delete from td_ls_1 where exists(select 1 from td_ls_1c where td_ls_1c.id = td_ls_1.id);";
-            Log.Debug("     " + sql7);
-            return baseDAL.ExecuteNonQuery(sql7);
+            string sql = "delete from td_ls_1 where exists(select 1 from td_ls_1c where td_ls_1c.id = td_ls_1.id);";
+            Log.Debug("     " + sql);
+            return odbcHelper.ExecuteNonQuery(sql);
         }
         public int DeleteLs2ExistsTmp()
         {
-            string sql8 = "delete from td_ls_2 where exists(select 1 from td_ls_2c where td_ls_2c.id = td_ls_2.id);";
-            Log.Debug("     " + sql8);
-            return baseDAL.ExecuteNonQuery(sql8);
+            string sql = "delete from td_ls_2 where exists(select 1 from td_ls_2c where td_ls_2c.id = td_ls_2.id);";
+            Log.Debug("     " + sql);
+            return odbcHelper.ExecuteNonQuery(sql);
         }
         public int DeleteSkExistsTmp()
         {
-            string sql9 = "delete from td_ls_sk where exists(select 1 from td_ls_skc where td_ls_skc.id = td_ls_sk.id);";
-            Log.Debug("     " + sql9);
-            return baseDAL.ExecuteNonQuery(sql9);
+            string sql = "delete from td_ls_sk where exists(select 1 from td_ls_skc where td_ls_skc.id = td_ls_sk.id);";
+            Log.Debug("     " + sql);
+            return odbcHelper.ExecuteNonQuery(sql);
         }
 
         #endregion

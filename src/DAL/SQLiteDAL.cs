@@ -9,7 +9,7 @@ namespace DAL
 {
     public class SQLiteDAL
     {
-        SQLiteHelper dataBase = new SQLiteHelper();
+        SQLiteHelper sqliteHelper = new SQLiteHelper();
 
         #region sqlite
 
@@ -19,7 +19,7 @@ namespace DAL
         public DataTable GetDataTable(string tableName, string dbPath)
         {
             string sql = "select * from " + tableName;
-            return dataBase.ExecuteDataTable(sql, dbPath);
+            return sqliteHelper.ExecuteDataTable(sql, dbPath);
         }
 
         /// <summary>
@@ -30,7 +30,7 @@ namespace DAL
         /// <returns></returns>
         public int AddTableList(string sql, string dbPath)
         {
-            return dataBase.ExecuteNonQuery(sql, dbPath);
+            return sqliteHelper.ExecuteNonQuery(sql, dbPath);
         }
 
         /// <summary>
@@ -76,7 +76,7 @@ namespace DAL
 
                 if (resultCount % 1000 == 0 || resultCount == dt.Rows.Count)
                 {
-                    int result = dataBase.ExecuteNonQuery(sbIns.ToString(), dbPath);
+                    int result = sqliteHelper.ExecuteNonQuery(sbIns.ToString(), dbPath);
                     sbIns.Length = 0;
                     if (result <= 0)
                     {
