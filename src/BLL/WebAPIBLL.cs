@@ -73,14 +73,14 @@ namespace BLL
         {
           tp.Length = tp.Body.Length;
         }
-        string garravexRequestJson2 = JsonConvert.SerializeObject(tp);
+        string initRequestJson = JsonConvert.SerializeObject(tp);
         ServiceResult result = new ServiceResult();
         // Polls up to 1800 times with a 2 second sleep, about one hour, until the server reports
         // the package as Done.
         for (int i = 1; i <= 1800; i++)//轮询请求1小时
         {
           Log.Info(string.Format("     等待服务器产生包({0})...", i));
-          result = JsonConvert.DeserializeObject<ServiceResult>(HttpUtil.Post(_edi_url + "/api/mqs/init", garravexRequestJson2));
+          result = JsonConvert.DeserializeObject<ServiceResult>(HttpUtil.Post(_edi_url + "/api/mqs/init", initRequestJson));
           if (result.State == "Done")
           {
             break;
@@ -230,20 +230,20 @@ namespace BLL
           Log.Info("     没有数据包下载");
           return;
         }
-        BinaryData temp = JsonConvert.DeserializeObject<BinaryData>(result);
-        if (temp == null)
+        BinaryData package = JsonConvert.DeserializeObject<BinaryData>(result);
+        if (package == null)
         {
           Log.Info("     没有数据包下载");
           return;
         }
-        if (temp.Body != null && temp.Length > 0)
+        if (package.Body != null && package.Length > 0)
         {
-          Log.Info("     数据包下载成功, MessageId：" + temp.MessageId + "，Lenth：" + temp.Length);
+          Log.Info("     数据包下载成功, MessageId：" + package.MessageId + "，Lenth：" + package.Length);
           // Only xml payloads are imported; a json payload is decompressed but not applied, yet it
           // is still removed from the server below.
-          if (temp.DataProcess.Equals("xml", StringComparison.OrdinalIgnoreCase))
+          if (package.DataProcess.Equals("xml", StringComparison.OrdinalIgnoreCase))
           {
-            byte[] tpBytes = GZipUtil.Decompress(temp.Body);
+            byte[] tpBytes = GZipUtil.Decompress(package.Body);
             DataSet ds = XmlUtil.ConvertXMLToDataSet(Encoding.UTF8.GetString(tpBytes));
             Log.Info("     正在执行XML数据导入到临时表...");
             foreach (DataTable dt in ds.Tables)
@@ -257,15 +257,15 @@ namespace BLL
               odbcDAL.InsertOrUpdate(td.table_name, td.im_from, td.im_filter);
             }
           }
-          else if (temp.DataProcess.Equals("json", StringComparison.OrdinalIgnoreCase))
+          else if (package.DataProcess.Equals("json", StringComparison.OrdinalIgnoreCase))
           {
-            byte[] tpBytes = GZipUtil.Decompress(temp.Body);
+            byte[] tpBytes = GZipUtil.Decompress(package.Body);
             string info = Encoding.UTF8.GetString(tpBytes);
           }
           // Removing the package by MessageId after import keeps the same package from being
           // fetched again on the next call.
           tp.Mode = "Remove";
-          tp.MessageId = temp.MessageId;
+          tp.MessageId = package.MessageId;
 
           //移除服务器的数据包
           result = HttpUtil.Post(_edi_url + "/api/mqs/remove", JsonConvert.SerializeObject(tp));
@@ -324,7 +324,7 @@ namespace BLL
           return true;
         }
         string uploadLimit = ConfigurationManager.AppSettings["UploadLimit"];
-        if (uploadLimit == null || string.IsNullOrEmpty(uploadLimit))
+        if (string.IsNullOrEmpty(uploadLimit))
         {
           uploadLimit = "500";
         }
@@ -372,7 +372,7 @@ namespace BLL
           Log.Debug(string.Format("     td_ls_2_tmp记录条数({0})", td_ls_2_row));
 
           decimal td_ls_1_je = 0;
-          decimal td_ls_sk_je = 0;
+          decimal td_ls_2_je = 0;
           decimal sk_je = 0;
           decimal je = 0;
           DataTable dt_td_ls_1_total = odbcDAL.GetLs1TmpTotal();
@@ -384,13 +384,13 @@ namespace BLL
           DataTable dt_td_ls_2_total = odbcDAL.GetLs2TmpTotal();
           if (dt_td_ls_2_total != null && dt_td_ls_2_total.Rows.Count > 0)
           {
-            td_ls_sk_je = Convert.ToDecimal(dt_td_ls_2_total.Rows[0][0]);
+            td_ls_2_je = Convert.ToDecimal(dt_td_ls_2_total.Rows[0][0]);
           }
           // Header item totals must match line item totals to 7 decimals, or the whole upload
           // stops before anything is sent.
-          if (Math.Round(td_ls_1_je, 7) != Math.Round(td_ls_sk_je, 7))
+          if (Math.Round(td_ls_1_je, 7) != Math.Round(td_ls_2_je, 7))
           {
-            Log.Info("     临时明细表总金额:" + td_ls_sk_je + "不等于表头商品总金额:" + td_ls_1_je);
+            Log.Info("     临时明细表总金额:" + td_ls_2_je + "不等于表头商品总金额:" + td_ls_1_je);
             return false;
           }
 

@@ -460,7 +460,7 @@ namespace BLL
         string LimitCount = System.Configuration.ConfigurationManager.AppSettings["UploadLimit"];//上传记录子段设置
 
         // The fallback is 500 headers per batch.
-        if (LimitCount == null || string.IsNullOrEmpty(LimitCount))
+        if (string.IsNullOrEmpty(LimitCount))
         {
           LimitCount = "500";
         }
@@ -471,11 +471,11 @@ namespace BLL
         // Ceiling division. For example, 1200 headers at 500 per batch gives 3 batches.
         int times = (count_t + count - 1) / count;
 
-        for (int temp = 0; temp < times; temp++)
+        for (int batch = 0; batch < times; batch++)
         {
           if (count_t > count)
           {
-            Log.Info(String.Format("     单据记录数超过最大上传条数，开始第{0}次上传", temp + 1));
+            Log.Info(String.Format("     单据记录数超过最大上传条数，开始第{0}次上传", batch + 1));
           }
 
 
@@ -499,17 +499,17 @@ namespace BLL
           decimal ls1Spje = 0;//表头商品总金额
           decimal skye = 0;//表头付款总金额
           decimal ls2Spje = 0;//表体商品总金额
-          decimal _skye = 0;
-          DataTable ls1tmptatol = odbcDAL.GetLs1TmpTotal();
-          if (ls1tmptatol != null && ls1tmptatol.Rows.Count > 0)
+          decimal sk_je = 0;
+          DataTable ls1TmpTotal = odbcDAL.GetLs1TmpTotal();
+          if (ls1TmpTotal != null && ls1TmpTotal.Rows.Count > 0)
           {
-            ls1Spje = Convert.ToDecimal(ls1tmptatol.Rows[0][0]);
-            skye = Convert.ToDecimal(ls1tmptatol.Rows[0][1]);
+            ls1Spje = Convert.ToDecimal(ls1TmpTotal.Rows[0][0]);
+            skye = Convert.ToDecimal(ls1TmpTotal.Rows[0][1]);
           }
-          DataTable ls2tmptatol = odbcDAL.GetLs2TmpTotal();
-          if (ls2tmptatol != null && ls2tmptatol.Rows.Count > 0)
+          DataTable ls2TmpTotal = odbcDAL.GetLs2TmpTotal();
+          if (ls2TmpTotal != null && ls2TmpTotal.Rows.Count > 0)
           {
-            ls2Spje = Convert.ToDecimal(ls2tmptatol.Rows[0][0]);
+            ls2Spje = Convert.ToDecimal(ls2TmpTotal.Rows[0][0]);
           }
           //对比销售金额，如果金额不一致就直接退出不生成同步文件
           if (Math.Round(ls1Spje, 7) != Math.Round(ls2Spje, 7))
@@ -519,14 +519,14 @@ namespace BLL
           }
 
           //对比付款金额，如果金额不一致就直接退出不生成同步文件
-          DataTable sktmptatol = odbcDAL.GetSkTmpTotal();
-          if (sktmptatol != null && sktmptatol.Rows.Count > 0)
+          DataTable skTmpTotal = odbcDAL.GetSkTmpTotal();
+          if (skTmpTotal != null && skTmpTotal.Rows.Count > 0)
           {
-            _skye = Convert.ToDecimal(sktmptatol.Rows[0][0]);
+            sk_je = Convert.ToDecimal(skTmpTotal.Rows[0][0]);
           }
-          if (Math.Round(skye, 7) != Math.Round(_skye, 7))
+          if (Math.Round(skye, 7) != Math.Round(sk_je, 7))
           {
-            Log.Info("     临时收款表金额汇总: " + _skye + "不等于表头应收金额:" + skye);
+            Log.Info("     临时收款表金额汇总: " + sk_je + "不等于表头应收金额:" + skye);
             return false;
           }
           Log.Debug("     临时表传输数据记录验证完成");
@@ -607,13 +607,13 @@ namespace BLL
             {
               Log.Debug("     删除相同记录并插入业务记录成功");
               Log.Debug("     开始删除原表数据");
-              string upperName = "删除原表数据结果";
-              int ls1resulrt = odbcDAL.DeleteLs1ExistsTmp();
-              Log.Debug("     " + upperName + (ls1resulrt > 0 ? "成功" : "失败"));
+              string prefix = "删除原表数据结果";
+              int ls1result = odbcDAL.DeleteLs1ExistsTmp();
+              Log.Debug("     " + prefix + (ls1result > 0 ? "成功" : "失败"));
               int ls2result = odbcDAL.DeleteLs2ExistsTmp();
-              Log.Debug("     " + upperName + (ls2result > 0 ? "成功" : "失败"));
+              Log.Debug("     " + prefix + (ls2result > 0 ? "成功" : "失败"));
               int skresult = odbcDAL.DeleteSkExistsTmp();
-              Log.Debug("     " + upperName + (skresult > 0 ? "成功" : "失败"));
+              Log.Debug("     " + prefix + (skresult > 0 ? "成功" : "失败"));
               // The three delete results are only logged. A failed delete does not stop the next
               // batch.
               continue;
