@@ -52,16 +52,16 @@ namespace BLL
         {
             get
             {
-                string xx = this.odbcDAL.GetLocal("ticket");
+                string ticket = this.odbcDAL.GetLocal("ticket");
                 try
                 {
-                    xx = Utility.PublicMethod.Test_withkey(xx, _ticket_key);
+                    ticket = Utility.PublicMethod.Test_withkey(ticket, _ticket_key);
                 }
                 catch
                 {
 
                 }
-                return xx;
+                return ticket;
             }
         }
 

@@ -66,9 +66,7 @@ namespace BLL
                     return;
                 }
                 Log.Info("----------第" + InvokeCount + "次数据传输开始----------");
-                string time_now;
-                DateTime dt = DateTime.Now;
-                time_now = dt.ToString("HH:mm:ss");
+                string time_now = DateTime.Now.ToString("HH:mm:ss");
                 switch (type)
                 {
                     case "all":
@@ -270,7 +268,7 @@ namespace BLL
                     interval = 3;
                 if (interval > 10)
                     interval = 10;
-                Thread.Sleep((interval) * 1000);
+                Thread.Sleep(interval * 1000);
                 this.WebServiceBLL.Receive();
 
                 return true;
@@ -292,7 +290,7 @@ namespace BLL
                 interval = 3;
             if (interval > 10)
                 interval = 10;
-            Thread.Sleep((interval) * 1000);
+            Thread.Sleep(interval * 1000);
             this.WebAPIBLL.Receive();
             return true;
         }

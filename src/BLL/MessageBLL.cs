@@ -24,14 +24,13 @@ namespace BLL
             {
                 // Only when the parameter value is exactly "1" is the send enabled; a missing
                 // parameter gives null and nothing is sent.
-                string result = odbcDAL.GetParm().Where(t => t.parmcode == "iskt_wxxxtz").FirstOrDefault()?.parmvalue;
-                if (result != null && result == "1")
+                string iskt_wxxxtz = odbcDAL.GetParm().Where(t => t.parmcode == "iskt_wxxxtz").FirstOrDefault()?.parmvalue;
+                if (iskt_wxxxtz == "1")
                 {
                     //获取要发送通知的消费的会员数据
                     //时间范围：前一天此刻至当前时间，时间格式2018-06-01 00:00:00
                     string dateStart = DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd HH:mm:ss");
-                    DateTime dtNowBegin = DateTime.Now;
-                    string dateEnd = dtNowBegin.ToString("yyyy-MM-dd HH:mm:ss");
+                    string dateEnd = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                     List<SendWxTemplate> ls = odbcDAL.GetHyXf(dateStart, dateEnd);
                     if (ls.Count > 0)
                     {
@@ -62,11 +61,10 @@ namespace BLL
 
                     string shopName = odbcDAL.GetCurrentShopName(_id_shop);
                     List<Hashtable> paramList = new List<Hashtable>();
-                    Hashtable param = null;
                     //拼装发送消息参数
                     foreach (SendWxTemplate userInfo in ls)
                     {
-                        param = new Hashtable()
+                        Hashtable param = new Hashtable()
                         {
                             { "id_hy", userInfo.id_hy },
                             { "userName", userInfo.name},
@@ -117,8 +115,8 @@ namespace BLL
                     parameters.Add("shopName", shopName);
                     // The signature covers only APPID, json_param and shopName; "sign" is added
                     // afterwards and is not part of what is signed.
-                    string result2 = SignUtil.GetSignContent(parameters, appkey);
-                    parameters.Add("sign", result2);
+                    string sign = SignUtil.GetSignContent(parameters, appkey);
+                    parameters.Add("sign", sign);
                     string url = $"{memberserviceadress}/WXMemberCard/SendTpMsg";
                     string str = string.Empty;
                     try
@@ -146,8 +144,8 @@ namespace BLL
                     }
                     // If the response is empty or not JSON, this throws and the outer catch only
                     // logs the message.
-                    ServiceResult result1 = JsonConvert.DeserializeObject<ServiceResult>(str);
-                    if (result1.State == ServiceState.Done)
+                    ServiceResult sendResult = JsonConvert.DeserializeObject<ServiceResult>(str);
+                    if (sendResult.State == ServiceState.Done)
                     {
                         Log.Info("     微信通知发送成功");
                         // Each bill is marked as sent only after the whole batch succeeds; on

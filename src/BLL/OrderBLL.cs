@@ -144,11 +144,11 @@ namespace BLL
 
                     foreach (Td_Ls_Dd_1 head in tdlsdd.head)
                     {
-                        int lsdd_probe = odbcDAL.GetLsdd1cCount(head.id);
-                        int lsdd_probe2 = odbcDAL.GetLsdd1Count(head.id);
+                        int lsdd1cCount = odbcDAL.GetLsdd1cCount(head.id);
+                        int lsdd1Count = odbcDAL.GetLsdd1Count(head.id);
                         // An order already in either local table is not inserted again; only its
                         // state is pushed to the server again.
-                        if (lsdd_probe > 0 || lsdd_probe2 > 0)
+                        if (lsdd1cCount > 0 || lsdd1Count > 0)
                         {
                             Log.Info("网上订单业务：订单已经存在" + head.dh);
                             Log.Info("网上订单业务：正在更新订单");
